@@ -100,7 +100,7 @@ public class MessageWindow : MonoBehaviour
 
 		if (titleLabel != null && !string.IsNullOrEmpty(titleJp) && !string.IsNullOrEmpty(titleEn))
 		{
-
+			titleLabel.text = Application.systemLanguage == SystemLanguage.Japanese ? titleJp : titleEn;
 		}
 	}
 	public string text

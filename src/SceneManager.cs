@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// シーン管理（Global.scene の型。メンバーはまだ使われていない）
+public class SceneManager : MonoBehaviour
+{
+}
