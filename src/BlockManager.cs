@@ -349,7 +349,7 @@ public class BlockManager:MonoBehaviour
 			blockAttributeList.Add(blockAttribute);
 
 			// The time bonus is applied through releaseFinishMethodList, which ReleaseFinish sends
-			// after the block at that cell has been released and refilled.
+			// for each released block of this type as its cell is refilled.
 			blockAttribute = new Block.Attribute();
 			blockAttribute.autoCreateProbability = addTimeBlockProbability;
 			blockAttribute.releaseFinishMethodList.Add(new CallMethod(gameObject, "AddTimeBlockBonus", string.Empty));
@@ -1400,9 +1400,9 @@ public class BlockManager:MonoBehaviour
 					// ブロックが消えたときのエフェクト
 					if(blockAttributeList[blocks[j, i].type].particleMaterialList.Count > 0)
 					{
-						// The particle material is chosen by blockColor, so particleMaterialList
-						// needs an entry for every colour the type can have.
-						blocks[j, i].particle.renderer.material = blockAttributeList[blocks[j, i].type].particleMaterialList[blocks[j, i].blockColor];
+						// The particle material is chosen by blockColor, kept within particleMaterialList
+						// for types with fewer entries (the same-colour blocks have one).
+						blocks[j, i].particle.renderer.material = blockAttributeList[blocks[j, i].type].particleMaterialList[Mathf.Min(blocks[j, i].blockColor, blockAttributeList[blocks[j, i].type].particleMaterialList.Count - 1)];
 						blocks[j, i].particle.Play();
 					}
 
@@ -1437,15 +1437,17 @@ public class BlockManager:MonoBehaviour
 			{
 				if(blocks[j, i].releaseFlag)
 				{
-					BlockReleaseAndCreate(i, j);
-					while(blocks[j, i].releaseFlag)
+					do
 					{
+						// The released block's type is taken before the cell is refilled.
+						int releasedType = blocks[j, i].type;
 						BlockReleaseAndCreate(i, j);
+						for(int k = 0; k < blockAttributeList[releasedType].releaseFinishMethodList.Count; ++ k)
+						{
+							blockAttributeList[releasedType].releaseFinishMethodList[k].Send();
+						}
 					}
-					for(int k = 0; k < blockAttributeList[blocks[j, i].type].releaseFinishMethodList.Count; ++ k)
-					{
-						blockAttributeList[blocks[j, i].type].releaseFinishMethodList[k].Send();
-					}
+					while(blocks[j, i].releaseFlag);
 				}
 			}
 		}
