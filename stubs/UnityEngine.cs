@@ -226,20 +226,17 @@ namespace UnityEngine
 		}
 	}
 
-	// Keeps its pitch and counts its plays; nothing is heard.
+	// Keeps its pitch; nothing is heard.
 	public class AudioSource : Component
 	{
 		public float pitch = 1;
-		public int playCount;
 
 		public void Play()
 		{
-			++playCount;
 		}
 
 		public void PlayDelayed(float delay)
 		{
-			++playCount;
 		}
 	}
 
@@ -259,7 +256,7 @@ namespace UnityEngine
 		public static Object Load(string path)
 		{
 			string file = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Resources"), path + ".*").FirstOrDefault();
-			return file == null ? null : new TextAsset { name = path, text = File.ReadAllText(file) };
+			return file == null ? null : new TextAsset { text = File.ReadAllText(file) };
 		}
 	}
 
@@ -452,11 +449,8 @@ namespace UnityEngine
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-		public static Vector3 operator *(float d, Vector3 a) => a * d;
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
 	}
 
 	public struct Color
