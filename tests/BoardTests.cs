@@ -277,9 +277,7 @@ public class BoardTests
 
 		Assert.Equal((Type.Normal, 2), ((Type)board.blocks[4, 1].type, board.blocks[4, 1].blockColor));
 		Assert.NotEqual(Type.Hinder, (Type)board.blocks[5, 1].type);
-		Assert.Equal(Type.Hinder, (Type)board.blocks[6, 1].type);
-		Assert.Equal(Type.Hinder, (Type)board.blocks[4, 3].type);
-		Assert.Equal(Type.Hinder, (Type)board.blocks[2, 1].type);
+		Assert.All(new[] { (1, 2), (1, 6), (3, 4) }, cell => Assert.Equal(Type.Hinder, (Type)board.blocks[cell.Item2, cell.Item1].type));
 		Assert.Equal((Type.Hide, fallsPastHide), ((Type)board.blocks[3, 0].type, board.blocks[4, 0].blockColor));
 		Assert.Equal((Type.Wall, fallsPastWall), ((Type)board.blocks[2, 2].type, board.blocks[3, 2].blockColor));
 		Assert.Equal((1, 0, 1), (board.blocks[4, 0].plateLife, board.blocks[4, 2].plateLife, board.plateTotal));
@@ -287,6 +285,10 @@ public class BoardTests
 		Assert.Same(board.hinderExplosionMaterial, board.blocks[5, 1].plateExplosion.renderer.material);
 		Assert.Same(board.hinder2ExplosionMaterial, board.blocks[4, 3].plateExplosion.renderer.material);
 		Assert.Same(board.lockExplosionMaterial, board.blocks[4, 1].plateExplosion.renderer.material);
+
+		// The cell under the chain at row 2 can only be filled by a block sliding in diagonally.
+		scene.Settle();
+		Assert.DoesNotContain(board.blocks.Cast<Block>(), block => (Type)block.type == Type.Empty);
 	}
 
 	[Fact]
