@@ -1273,7 +1273,7 @@ public class BlockManager:MonoBehaviour
 				{
 					if(blockAttributeList[j].specialCreateSameX <= same && specialReleaseFlag == false)
 					{
-						if((blocks[y, x-i-1].indexX == swapBlockPrev.indexX && blocks[y, x-i-1].indexY == swapBlockPrev.indexY) || (blocks[y, x-i-1].indexX == catchBlockPrev.indexX && blocks[y, x-i-1].indexY == catchBlockPrev.indexY) || i == same - 1)
+						if((swapBlockPrev != null && blocks[y, x-i-1].indexX == swapBlockPrev.indexX && blocks[y, x-i-1].indexY == swapBlockPrev.indexY) || (blocks[y, x-i-1].indexX == catchBlockPrev.indexX && blocks[y, x-i-1].indexY == catchBlockPrev.indexY) || i == same - 1)
 						{
 							blocks[y, x-i-1].TypeChangeTweenStart(j);
 							specialReleaseFlag = true;
@@ -1302,7 +1302,7 @@ public class BlockManager:MonoBehaviour
 				{
 					if(blockAttributeList[j].specialCreateSameY <= same && specialReleaseFlag == false)
 					{
-						if((blocks[y-i-1, x].indexX == swapBlockPrev.indexX && blocks[y-i-1, x].indexY == swapBlockPrev.indexY) || (blocks[y-i-1, x].indexX == catchBlockPrev.indexX && blocks[y-i-1, x].indexY == catchBlockPrev.indexY) || i == same - 1)
+						if((swapBlockPrev != null && blocks[y-i-1, x].indexX == swapBlockPrev.indexX && blocks[y-i-1, x].indexY == swapBlockPrev.indexY) || (blocks[y-i-1, x].indexX == catchBlockPrev.indexX && blocks[y-i-1, x].indexY == catchBlockPrev.indexY) || i == same - 1)
 						{
 							blocks[y-i-1, x].TypeChangeTweenStart(j);
 							specialReleaseFlag = true;

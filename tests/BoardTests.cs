@@ -167,6 +167,29 @@ public class BoardTests
 	}
 
 	[Fact]
+	public void ARunJudgedAfterADragOffTheBoardStillMakesItsSpecial()
+	{
+		Scene scene = Play.Painted(4);
+		BlockManager board = scene.board;
+		// Caught at column 0, row 2, then moved left past the edge and a little up: the drag
+		// points off the board, so there is no partner.
+		scene.Press(0, 2);
+		Input.SetMouse(scene.camera.WorldToScreenPoint(board.blocks[1, 0].transform.position) - new Vector3(3 * board.blockOffsetX, 0, 0), true);
+		scene.Frame();
+		scene.Release();
+		Assert.Null(board.swapBlockPrev);
+
+		for(int x = 0; x < 4; ++ x)
+		{
+			Play.Put(scene, x, 4, Type.Normal, 1);
+		}
+		board.judgeFlag = true;
+		Play.Until(scene, () => board.comboCount > 0);
+
+		Assert.Equal(Type.LineYRelease, (Type)board.blocks[4, 0].type);
+	}
+
+	[Fact]
 	public void ARowRunCrossingAColumnRunMakesABomb()
 	{
 		Scene scene = Play.Painted(3);
