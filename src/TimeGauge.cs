@@ -68,8 +68,8 @@ public class TimeGauge : MonoBehaviour {
 		if(time >= 1){
 			addTime = time;
 			restTime += time;
-			addTimeLabel.text = "<color=#ffffff"+((int)(0xff*addTimeLabelAlpha)).ToString("x2")+">+"+(int)addTime+"</color>";
 			addTimeLabelAlpha = 1;
+			addTimeLabel.text = "<color=#ffffff"+((int)(0xff*addTimeLabelAlpha)).ToString("x2")+">+"+(int)addTime+"</color>";
 
 		}
 	}
