@@ -1619,8 +1619,8 @@ public class BlockManager:MonoBehaviour
 						clearBlockCExist ++;
 						break;
 				}
+				clearBlockExist ++;
 			}
-			clearBlockExist ++;
 		}
 	}
 

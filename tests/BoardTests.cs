@@ -329,6 +329,16 @@ public class BoardTests
 
 		Assert.Equal(new HashSet<(int, int)> { (0, 0), (6, 0) }, clearBlocks());
 		Assert.Equal((2, 3), (board.clearBlockExist, board.clearBlockAExist + board.clearBlockBExist));
+
+		// Swapping two same-colour blocks releases all the rest: both clear blocks land and leave,
+		// the last quota's block comes in, and refills after it make no more and count none.
+		Play.Put(scene, 4, 4, Type.SameColorRelease, 0);
+		Play.Put(scene, 4, 5, Type.SameColorRelease, 0);
+		scene.Drag(4, 4, 4, 5);
+		scene.Settle();
+
+		Assert.Equal(5, board.clearBlockAExist + board.clearBlockBExist + board.clearBlockCExist);
+		Assert.Equal(clearBlocks().Count, board.clearBlockExist);
 	}
 
 	[Fact]
