@@ -868,6 +868,7 @@ public class BlockManager:MonoBehaviour
 			{
 				if(blockAttributeList[swapBlock.type].swapPossible == false)
 				{
+					swapBlock = null;
 					return;
 				}
 

@@ -91,6 +91,8 @@ public class BoardTests
 		scene.Press(2, 2);
 		Assert.Null(board.catchBlock);
 		scene.Release();
+		// A drag onto it swaps nothing, and the next drag is free.
+		scene.Drag(2, 1, 2, 2);
 
 		Play.Put(scene, 4, 6, Type.LineXRelease, 0);
 		Play.Put(scene, 5, 6, Type.LineYRelease, 1);
